@@ -9,15 +9,7 @@ using UnityEngine;
 if (args.Length == 0) args = "2 1 1 melee melee melee ranged misc".Split(' ');
 new GameObject("BepInEx").AddComponent<Plugin>();
 var inventory = Build(new Vector2(float.Parse(args[0]), float.Parse(args[1])), int.Parse(args[2]));
-try
-{
-    inventory.OnEntityInitialize();
-}
-catch (InvalidOperationException e)
-{
-    Console.Error.WriteLine($"{e.GetType().Name}: {e.Message}");
-    return 1;
-}
+inventory.OnEntityInitialize();
 foreach (var grid in inventory.grids.Where(g => g.GridType == InventoryGridTypeFlags.Melee))
 {
     var targets = typeof(InventoryGrid.NavigationSettings).GetFields().Where(f => f.GetValue(grid.navigation) != null)

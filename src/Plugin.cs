@@ -53,7 +53,7 @@ namespace GloomwoodSecondMelee
                 if (!original) return;
                 // Refuse an unexpected layout rather than resizing unrelated cells.
                 if (original.GridType != InventoryGridTypeFlags.Melee || original.MaxItemCount != 1)
-                    throw new System.InvalidOperationException("Unsupported melee grid; refusing to change inventory.");
+                { Log.LogInfo("Unsupported melee grid; refusing to change inventory."); return; }
                 var duplicate = Instantiate(original, original.transform.parent);
                 duplicate.name = "SecondMelee Second Cell";
                 Field(typeof(InventoryGrid), "gridId").SetValue(duplicate, SecondGridId);

@@ -42,8 +42,9 @@ public class PluginTests
     {
         var inventory = Program.Build(new Vector2(2, 1), 2);
         var grids = inventory.grids;
-        Assert.Throws<System.InvalidOperationException>(inventory.OnEntityInitialize);
+        inventory.OnEntityInitialize();
         Assert.Same(grids, inventory.grids);
+        Assert.Equal("grid_ranged", Program.PickUp(inventory, "ranged"));
     }
 
     [Fact]
