@@ -24,9 +24,9 @@ namespace GloomwoodSecondMelee
         internal static bool IsMeleeGrid(InventoryGrid grid) { return grid && (grid.GridId == "grid_melee" || grid.GridId == SecondGridId); }
         internal static void SetSafeFallbackIndices(object data)
         {
-            foreach (string propertyName in new[] { "items", "shortcuts" })
+            foreach (string fieldName in new[] { "items", "shortcuts" })
             {
-                var list = (System.Array)Field(data.GetType(), propertyName).GetValue(data);
+                var list = (System.Array)Field(data.GetType(), fieldName).GetValue(data);
                 for (int i = 0; i < list.Length; i++)
                 {
                     var pair = list.GetValue(i);
