@@ -63,8 +63,7 @@ namespace GloomwoodSecondMelee
                     Object.DestroyImmediate(cell.gameObject);
 
                 // Lay out the existing melee grid and its duplicate on one line.
-                var sizeField = Field(typeof(InventoryGrid), "referenceWorldSize");
-                var size = (Vector2)sizeField.GetValue(original);
+                var size = (Vector2)Field(typeof(InventoryGrid), "referenceWorldSize").GetValue(original);
                 Vector3 axis = size.x >= size.y ? Vector3.right : Vector3.up;
                 float axisSize = size.x >= size.y ? size.x : size.y;
                 // Shrink each cell so the two fit within the original area.
